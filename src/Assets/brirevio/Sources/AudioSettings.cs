@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AudioSettings : MonoBehaviour
+{
+    public float m_CrossFadeTime = 0.0f;
+}

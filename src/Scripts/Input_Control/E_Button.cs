@@ -1,0 +1,10 @@
+public enum E_Button
+{
+	A,
+	B,
+	X,
+	Y,
+	LB,
+	RB,
+	_COUNT,
+}

@@ -1,0 +1,5 @@
+public enum E_ModelImportScene
+{
+    PingPong = 0,
+    Environment = 100,
+};

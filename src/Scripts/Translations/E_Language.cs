@@ -1,0 +1,6 @@
+public enum E_Language
+{
+	French,
+	Spanish,
+	_COUNT
+}
