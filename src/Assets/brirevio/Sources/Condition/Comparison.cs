@@ -17,7 +17,7 @@ namespace Condition
         [HideInInspector]
         public string m_VariableName = null;
 
-        GameVariables.E_Var m_Variable = GameVariables.E_Var.None;
+        GameVariables.E_Var m_Variable = GameVariables.E_Var._INVALID;
 
         public E_Operator m_Operator = E_Operator.Equal;
 
