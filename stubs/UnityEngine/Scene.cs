@@ -186,7 +186,7 @@ namespace UnityEngine
         {
             foreach (Behaviour behaviour in behaviours)
             {
-                if (!behaviour.isActiveAndEnabled)
+                if (!behaviour.isActiveAndEnabled || ms_PendingDestroy.Contains(behaviour) || ms_PendingDestroy.Contains(behaviour.gameObject))
                 {
                     continue;
                 }
