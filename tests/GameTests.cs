@@ -226,4 +226,26 @@ public class GameTests
         Assert.False(Game.m_EndingPanel.activeSelf);
         Assert.Equal(0, GameVariables.ms_Instance.GetValueInt(GameVariables.E_Var.TALK_COUNT_YANN));
     }
+
+    [Fact]
+    public void YannOutOfTheTournamentEndsInHisMeltdownAndCredits()
+    {
+        m_Scene.Hold("keyboard1_x", -1.0f, 0.02f);
+        m_Scene.Press("space");
+        Assert.Equal(Character.E_Character.Yann, Game.m_MatchPlayer);
+        LoseMatch();
+        ValidateLine();
+        LoseMatch();
+        ValidateLine();
+        GameVariables.ms_Instance.SetValue(GameVariables.E_Var.TALK_COUNT_SOPHIE, 3.0f);
+        ValidateLine();
+        LoseMatch();
+
+        StepUntil(() => m_Scene.Describe().Contains("(Yann): \"This is not how"), 3.0f);
+        Assert.True(Game.m_MatchScene.activeSelf);
+        ValidateLine();
+
+        Assert.True(Game.m_CreditsPanelMatch.activeSelf);
+        Assert.False(Game.m_EndingPanel.activeSelf);
+    }
 }
