@@ -45,7 +45,7 @@ public class ComponentsTests
         Assert.Same(world.transform, strand.parent);
         Assert.Null(hair.GetComponent<Rigidbody>());
         Assert.Null(anchor.GetComponent<SecondaryAnimationObject>());
-        Assert.Equal(0, anchor.transform.childCount);
+        Assert.Single(anchor.GetComponentsInChildren<Transform>());
 
         hair.transform.position = new Vector3(0.0f, 3.0f, 0.0f);
         TestScene.Frames(2);

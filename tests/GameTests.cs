@@ -98,7 +98,7 @@ public class GameTests
         Assert.Equal(Character.E_Character.Dallas, Game.m_MatchPlayer);
         m_Scene.Hold("keyboard1_x", 1.0f, 0.02f);
         Assert.Equal(Character.E_Character.Sophie, Game.m_MatchPlayer);
-        Assert.True(selectAnimator.GetCurrentAnimatorStateInfo(0).IsName("sophie"));
+        Assert.True(selectAnimator.GetCurrentAnimatorStateInfo(0).IsTag("sophie"));
         m_Scene.Hold("keyboard1_x", 1.0f, 0.02f);
         m_Scene.Hold("keyboard1_x", 1.0f, 0.02f);
         Assert.Equal(Character.E_Character.Dallas, Game.m_MatchPlayer);

@@ -74,8 +74,10 @@ public class HelpersTests
     [Fact]
     public void SetWorldPointInCanvasPutsTheRectOverTheWorldPoint()
     {
-        GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-        RectTransform rect = new GameObject("Rect", typeof(RectTransform)).GetComponent<RectTransform>();
+        GameObject canvas = new GameObject("Canvas");
+        canvas.AddComponent<RectTransform>();
+        canvas.AddComponent<Canvas>();
+        RectTransform rect = new GameObject("Rect").AddComponent<RectTransform>();
         rect.SetParent(canvas.transform, false);
         Camera camera = TestScene.Make<Camera>("Camera");
         camera.transform.position = new Vector3(0.0f, 0.0f, -10.0f);
@@ -86,7 +88,7 @@ public class HelpersTests
         rect.SetWorldPointInCanvas(new Vector3(1.0f, 0.0f, 0.0f), camera);
         Assert.True(rect.position.x > Screen.width / 2);
 
-        RectTransform loose = new GameObject("Loose", typeof(RectTransform)).GetComponent<RectTransform>();
+        RectTransform loose = new GameObject("Loose").AddComponent<RectTransform>();
         loose.SetWorldPointInCanvas(new Vector3(1.0f, 0.0f, 0.0f), camera); // no canvas: left alone
         AssertNear(Vector3.zero, loose.position);
     }

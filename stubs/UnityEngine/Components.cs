@@ -35,7 +35,7 @@ namespace UnityEngine
             m_Floats[name] = dampTime > 0.0f ? current + (value - current) * Mathf.Min(1.0f, deltaTime / dampTime) : value;
         }
 
-        public float GetFloat(string name)
+        private float GetFloat(string name)
         {
             float value;
             return m_Floats.TryGetValue(name, out value) ? value : 0.0f;
@@ -66,16 +66,11 @@ namespace UnityEngine
         {
             return m_State == tag;
         }
-
-        public bool IsName(string name)
-        {
-            return m_State == name;
-        }
     }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60.0f;
+        private const float FIELD_OF_VIEW = 60.0f;
 
         // The enabled camera tagged MainCamera on an active object.
         public static Camera main
@@ -101,7 +96,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float focal = 0.5f * Screen.height / Mathf.Tan(0.5f * fieldOfView * Mathf.Deg2Rad);
+            float focal = 0.5f * Screen.height / Mathf.Tan(0.5f * FIELD_OF_VIEW * Mathf.Deg2Rad);
             float depth = Mathf.Abs(local.z) > 1e-5f ? local.z : 1e-5f;
             return new Vector3(0.5f * Screen.width + focal * local.x / depth, 0.5f * Screen.height + focal * local.y / depth, local.z);
         }

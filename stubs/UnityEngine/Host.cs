@@ -12,11 +12,6 @@ namespace UnityEngine
             get { return Application.ms_QuitRequested; }
         }
 
-        public static int FrameCount
-        {
-            get { return Scene.ms_FrameCount; }
-        }
-
         public static void RunFrame(float deltaTime)
         {
             Scene.RunFrame(deltaTime);

@@ -135,9 +135,7 @@ namespace UnityEngine
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
         public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 
         public float sqrMagnitude
         {
@@ -227,12 +225,6 @@ namespace UnityEngine
                 return vector;
             }
             return vector - planeNormal * (Dot(vector, planeNormal) / sqr);
-        }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b)
@@ -689,36 +681,6 @@ namespace UnityEngine
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
         }
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector3 r = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            if (w == 0f)
-            {
-                return r;
-            }
-            return r / w;
-        }
-
-        public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            double[] a = lhs.ToArray();
-            double[] b = rhs.ToArray();
-            double[] c = new double[16];
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    double s = 0.0;
-                    for (int k = 0; k < 4; k++)
-                    {
-                        s += a[i * 4 + k] * b[k * 4 + j];
-                    }
-                    c[i * 4 + j] = s;
-                }
-            }
-            return FromArray(c);
-        }
     }
 
     public static class Mathf
@@ -726,7 +688,6 @@ namespace UnityEngine
         public const float PI = 3.14159274f;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
 
         public static float Sign(float f)
         {
@@ -809,11 +770,6 @@ namespace UnityEngine
             return (int)Math.Round(f);
         }
 
-        public static int CeilToInt(float f)
-        {
-            return (int)Math.Ceiling(f);
-        }
-
         public static float Cos(float f)
         {
             return (float)Math.Cos(f);
@@ -834,58 +790,28 @@ namespace UnityEngine
             return (float)Math.Atan(f);
         }
 
-        public static float Atan2(float y, float x)
-        {
-            return (float)Math.Atan2(y, x);
-        }
-
-        public static float Acos(float f)
-        {
-            return (float)Math.Acos(f);
-        }
-
         public static float Lerp(float a, float b, float t)
         {
             return a + (b - a) * Clamp01(t);
         }
 
-        public static float Repeat(float t, float length)
+        // Moves along the shorter way round, by at most maxDelta degrees.
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
         {
-            return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
-        }
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat(target - current, 360f);
+            float delta = (target - current) % 360f;
+            if (delta < 0f)
+            {
+                delta += 360f;
+            }
             if (delta > 180f)
             {
                 delta -= 360f;
             }
-            return delta;
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Math.Abs(target - current) <= maxDelta)
+            if (Math.Abs(delta) <= maxDelta)
             {
                 return target;
             }
-            return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-            {
-                return target;
-            }
-            return MoveTowards(current, current + delta, maxDelta);
-        }
-
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Max(1e-6f * Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
+            return current + Math.Sign(delta) * maxDelta;
         }
     }
 
@@ -917,7 +843,6 @@ namespace UnityEngine
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.92f, 0.016f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public static bool operator ==(Color lhs, Color rhs)
         {
@@ -968,18 +893,10 @@ namespace UnityEngine
             return rng.Next(min, max);
         }
 
+        // Both ends included: 2^24 + 1 evenly spaced steps.
         public static float Range(float min, float max)
         {
-            return min + (max - min) * value;
-        }
-
-        public static float value
-        {
-            get
-            {
-                // 2^24 + 1 evenly spaced steps so that both 0 and 1 can come out.
-                return rng.Next(0, 16777217) / 16777216f;
-            }
+            return min + (max - min) * (rng.Next(0, 16777217) / 16777216f);
         }
     }
 }
