@@ -9,18 +9,13 @@ public class ComponentsTests
         TestScene.Reset();
     }
 
-    private static void AssertNear(Vector3 expected, Vector3 actual)
-    {
-        Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
-    }
-
     [Fact]
     public void GravityCoefficientScalesTheDefaultGravity()
     {
         GamePhysics physics = TestScene.Make<GamePhysics>("GamePhysics");
         physics.SetGravityCoeff(0.5f);
         physics.SetGravityCoeff(0.25f);
-        AssertNear(new Vector3(0.0f, -9.81f * 0.25f, 0.0f), Physics.gravity);
+        TestScene.AssertNear(new Vector3(0.0f, -9.81f * 0.25f, 0.0f), Physics.gravity);
     }
 
     [Fact]
@@ -49,7 +44,7 @@ public class ComponentsTests
 
         hair.transform.position = new Vector3(0.0f, 3.0f, 0.0f);
         TestScene.Frames(2);
-        AssertNear(hair.transform.position, anchor.transform.position);
+        TestScene.AssertNear(hair.transform.position, anchor.transform.position);
     }
 
     [Fact]
@@ -63,9 +58,9 @@ public class ComponentsTests
         parent.rotation = Quaternion.Euler(0.0f, 0.0f, 90.0f);
         TestScene.Frames(1);
 
-        AssertNear(Vector3.forward, child.forward);
-        AssertNear(Vector3.up, child.rotation * Vector3.up);
-        AssertNear(new Vector3(1.0f, 2.0f, 0.0f), child.position);
+        TestScene.AssertNear(Vector3.forward, child.forward);
+        TestScene.AssertNear(Vector3.up, child.rotation * Vector3.up);
+        TestScene.AssertNear(new Vector3(1.0f, 2.0f, 0.0f), child.position);
     }
 
     [Fact]
@@ -79,7 +74,7 @@ public class ComponentsTests
         target.position = new Vector3(5.0f, 0.0f, 0.0f);
         TestScene.Frames(1);
 
-        AssertNear(new Vector3(1.0f, 0.0f, 1.0f).normalized, lookAt.transform.forward);
+        TestScene.AssertNear(new Vector3(1.0f, 0.0f, 1.0f).normalized, lookAt.transform.forward);
     }
 
     [Fact]

@@ -9,11 +9,6 @@ public class HelpersTests
         TestScene.Reset();
     }
 
-    private static void AssertNear(Vector3 expected, Vector3 actual)
-    {
-        Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
-    }
-
     [Fact]
     public void UnscaledPointsIgnoreTheTransformsScale()
     {
@@ -22,8 +17,8 @@ public class HelpersTests
         t.rotation = Quaternion.Euler(0.0f, 90.0f, 0.0f);
         t.localScale = new Vector3(2.0f, 2.0f, 2.0f);
 
-        AssertNear(new Vector3(2.0f, 2.0f, 3.0f), t.TransformPointUnscaled(new Vector3(0.0f, 0.0f, 1.0f)));
-        AssertNear(new Vector3(0.0f, 0.0f, 1.0f), t.InverseTransformPointUnscaled(new Vector3(2.0f, 2.0f, 3.0f)));
+        TestScene.AssertNear(new Vector3(2.0f, 2.0f, 3.0f), t.TransformPointUnscaled(new Vector3(0.0f, 0.0f, 1.0f)));
+        TestScene.AssertNear(new Vector3(0.0f, 0.0f, 1.0f), t.InverseTransformPointUnscaled(new Vector3(2.0f, 2.0f, 3.0f)));
     }
 
     [Fact]
@@ -60,15 +55,15 @@ public class HelpersTests
 
         TransformHelpers.AdjustParentTransform(child, target);
 
-        AssertNear(target.position, child.position);
-        AssertNear(target.forward, child.forward);
+        TestScene.AssertNear(target.position, child.position);
+        TestScene.AssertNear(target.forward, child.forward);
 
         TransformHelpers.AdjustParentTransform(child, target, true);
-        AssertNear(Vector3.one, parent.localScale);
+        TestScene.AssertNear(Vector3.one, parent.localScale);
 
         Vector3 before = target.position;
         TransformHelpers.AdjustParentTransform(target, child); // no parent: left alone
-        AssertNear(before, target.position);
+        TestScene.AssertNear(before, target.position);
     }
 
     [Fact]
@@ -83,20 +78,20 @@ public class HelpersTests
         camera.transform.position = new Vector3(0.0f, 0.0f, -10.0f);
 
         rect.SetWorldPointInCanvas(new Vector3(0.0f, 0.0f, 0.0f), camera);
-        AssertNear(new Vector3(Screen.width / 2, Screen.height / 2, 0.0f), rect.position);
+        TestScene.AssertNear(new Vector3(Screen.width / 2, Screen.height / 2, 0.0f), rect.position);
 
         rect.SetWorldPointInCanvas(new Vector3(1.0f, 0.0f, 0.0f), camera);
         Assert.True(rect.position.x > Screen.width / 2);
 
         RectTransform loose = new GameObject("Loose").AddComponent<RectTransform>();
         loose.SetWorldPointInCanvas(new Vector3(1.0f, 0.0f, 0.0f), camera); // no canvas: left alone
-        AssertNear(Vector3.zero, loose.position);
+        TestScene.AssertNear(Vector3.zero, loose.position);
     }
 
     [Fact]
     public void MathHelpersRotateAroundAPivotAndNormalizeAngles()
     {
-        AssertNear(new Vector3(1.0f, 0.0f, -1.0f), MathHelpers.RotatePointAroundPivot(new Vector3(2.0f, 0.0f, 0.0f), new Vector3(1.0f, 0.0f, 0.0f), Quaternion.Euler(0.0f, 90.0f, 0.0f)));
+        TestScene.AssertNear(new Vector3(1.0f, 0.0f, -1.0f), MathHelpers.RotatePointAroundPivot(new Vector3(2.0f, 0.0f, 0.0f), new Vector3(1.0f, 0.0f, 0.0f), Quaternion.Euler(0.0f, 90.0f, 0.0f)));
         Assert.Equal(-90.0f, MathHelpers.NormalizeAngle180(270.0f));
         Assert.Equal(170.0f, MathHelpers.NormalizeAngle180(-190.0f));
         Assert.Equal(180.0f, MathHelpers.NormalizeAngle180(180.0f));
