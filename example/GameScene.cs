@@ -151,7 +151,7 @@ public class GameScene
         }
         foreach (Character.E_Character character in new Character.E_Character[] { Character.E_Character.Yann, Character.E_Character.Sophie, Character.E_Character.Dallas })
         {
-            GameObject actor = ActorManager.ms_Instance.GetActor(ActorTemplate(character));
+            GameObject actor = ActorManager.ms_Instance.GetActor(ActorManager.ms_Instance.GetActorTemplate(character));
             if (null == actor)
             {
                 continue;
