@@ -290,7 +290,7 @@ public class GameScene
         PingPongMatch pingPong = Make("PingPong", match).AddComponent<PingPongMatch>();
         MakeCamera("MatchCamera", match, new Vector3(0.0f, 3.0f, -5.0f), new Vector3(25.0f, 0.0f, 0.0f));
 
-        // Table along x: player 1 at -x, player 2 at +x
+        // Table along x: player 1 at -x, player 2 at +x (PingPongMatch puts player 1 at the p2-anchor and P2_ points)
         pingPong.m_TableVisuals = Make("TableVisuals", match).transform;
         Make("p1-anchor", pingPong.m_TableVisuals, new Vector3(1.37f, 0.0f, 0.0f));
         Make("p2-anchor", pingPong.m_TableVisuals, new Vector3(-1.37f, 0.0f, 0.0f));
