@@ -212,9 +212,9 @@ public class PingPongMatch : MonoBehaviour
         m_TableSize = new Vector2(tableExtents.x, tableExtents.z);
         m_TableCenter = new Vector2(tableTransform.position.x, tableTransform.position.z);
 
-        BoxCollider boxCollider1 = m_Net.GetComponentInChildren<BoxCollider>();
-        Transform netTransform = boxCollider1.transform;
-        Vector3 netExtents = Vector3.Scale(netTransform.lossyScale, boxCollider1.size);
+        BoxCollider netBoxCollider = m_Net.GetComponentInChildren<BoxCollider>();
+        Transform netTransform = netBoxCollider.transform;
+        Vector3 netExtents = Vector3.Scale(netTransform.lossyScale, netBoxCollider.size);
         m_NetHeight = netExtents.y;
 
         // anchors
@@ -484,9 +484,9 @@ public class PingPongMatch : MonoBehaviour
             if (m_MatchType != TournamentManager.E_Match.Training)
             {
                 int winnerIndex = m_PlayerSets1 > m_PlayerSets2 ? 0 : 1;
-                Character.E_Character winner1 = winnerIndex == 0 ? m_CharacterPlayer1 : m_CharacterPlayer2;
-                Character.E_Character winner2 = winnerIndex == 1 ? m_CharacterPlayer1 : m_CharacterPlayer2;
-                BarkManager.ms_Instance.OnEndOfMatch(winner1, winner2);
+                Character.E_Character winnerCharacter = winnerIndex == 0 ? m_CharacterPlayer1 : m_CharacterPlayer2;
+                Character.E_Character loserCharacter = winnerIndex == 1 ? m_CharacterPlayer1 : m_CharacterPlayer2;
+                BarkManager.ms_Instance.OnEndOfMatch(winnerCharacter, loserCharacter);
             }
 
             m_EndWaitTimer = m_EndWaitDuration;
@@ -623,10 +623,10 @@ public class PingPongMatch : MonoBehaviour
         float velocity = (1.0f / Mathf.Cos(angle)) * Mathf.Sqrt((0.5f * gravity * distance * distance) / (distance * Mathf.Tan(angle) - deltaHeight));
         Vector3 velocityVector = new Vector3(0, velocity * Mathf.Sin(angle), velocity * Mathf.Cos(angle));
 
-        float angle2 = Vector3.Angle(Vector3.forward, targetPlane - sourcePlane);
-        angle2 *= Mathf.Sign(m_BallTarget.x - m_BallSource.x);
+        float headingAngle = Vector3.Angle(Vector3.forward, targetPlane - sourcePlane);
+        headingAngle *= Mathf.Sign(m_BallTarget.x - m_BallSource.x);
 
-        m_BallVelocity = Quaternion.AngleAxis(angle2, Vector3.up) * velocityVector;
+        m_BallVelocity = Quaternion.AngleAxis(headingAngle, Vector3.up) * velocityVector;
 
         m_BallMoveDuration = GetTrajectoryTime(m_BallTarget);
         m_BallMoveTimer = 0;
@@ -797,10 +797,9 @@ public class PingPongMatch : MonoBehaviour
         float v0 = m_BallVelocity.y;
         float t0 = v0 / gravity;
 
-        float s2 = t0 * t0 - 2 * deltaPos.y / gravity;
-        float s3 = t0 + Mathf.Sqrt(s2);
+        float discriminant = t0 * t0 - 2 * deltaPos.y / gravity;
 
-        return s3;
+        return t0 + Mathf.Sqrt(discriminant);
     }
 
     Vector3 GetPlayerServe(int playerIndex)
