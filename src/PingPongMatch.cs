@@ -237,19 +237,19 @@ public class PingPongMatch : MonoBehaviour
         middleBallSide.m_PlayerServe1 = m_TableVisuals.FindInHierarchy("P2_M").position + anchorDirection;
         middleBallSide.m_PlayerServe2 = m_TableVisuals.FindInHierarchy("P1_M").position + anchorDirection2;
         middleBallSide.m_HitTriggerName = "hit";
-        m_BallSideData[1] = middleBallSide;
+        m_BallSideData[(int)E_BallSide.Middle] = middleBallSide;
 
         BallSideData leftBallSide = new BallSideData();
         leftBallSide.m_PlayerServe1 = m_TableVisuals.FindInHierarchy("P2_L").position + anchorDirection;
         leftBallSide.m_PlayerServe2 = m_TableVisuals.FindInHierarchy("P1_L").position + anchorDirection2;
         leftBallSide.m_HitTriggerName = "hit-left";
-        m_BallSideData[0] = leftBallSide;
+        m_BallSideData[(int)E_BallSide.Left] = leftBallSide;
 
         BallSideData rightBallSide = new BallSideData();
         rightBallSide.m_PlayerServe1 = m_TableVisuals.FindInHierarchy("P2_R").position + anchorDirection;
         rightBallSide.m_PlayerServe2 = m_TableVisuals.FindInHierarchy("P1_R").position + anchorDirection2;
         rightBallSide.m_HitTriggerName = "hit-right";
-        m_BallSideData[2] = rightBallSide;
+        m_BallSideData[(int)E_BallSide.Right] = rightBallSide;
 
 		m_BallTarget = m_Ball.position;
 
@@ -707,7 +707,7 @@ public class PingPongMatch : MonoBehaviour
 
                     float w = 0;
                     int chanceIndex = 0;
-                    while (timingIndex < 4)
+                    while (timingIndex < (int)E_BallTiming._COUNT)
                     {
                         CharacterSettings.TimingChance timingChance = m_OpponentSettings.m_TimingChances[chanceIndex];
 
