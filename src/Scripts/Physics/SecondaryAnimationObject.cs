@@ -19,9 +19,9 @@ public class SecondaryAnimationObject : MonoBehaviour
 
         Destroy(go.GetComponent<SecondaryAnimationObject>());
 
-        foreach (var child in go.transform)
+        foreach (Transform child in go.transform)
         {
-            Destroy((child as Transform).gameObject);
+            Destroy(child.gameObject);
         }
 
         foreach (var part in m_Parts)

@@ -14,10 +14,10 @@ public class Translation : MonoBehaviour
             var maxLanguages = m_Translations.Length;
             if (maxLanguages > languageIndex)
             {
-                var translation = m_Translations[(int)language];
+                var translation = m_Translations[languageIndex];
                 if (null != translation)
                 {
-                    return m_Translations[(int)language];
+                    return translation;
                 }
             }
         }

@@ -317,7 +317,7 @@ public class GameManager : MonoBehaviour
                 Character.E_Character oldOpponent = m_MatchOpponent;
                 m_MatchOpponent = TournamentManager.ms_Instance.GetNextOpponent();
 
-                if (oldMatchType == default(TournamentManager.E_Match))
+                if (oldMatchType == TournamentManager.E_Match.Training)
                 {
                     // Wait a short time before re-starting the match
                     m_WaitAction = m_TournamentStartAction;
@@ -517,7 +517,7 @@ public class GameManager : MonoBehaviour
 
             // Handle inactive interaction
             data.m_Interaction.SetActive(false);
-            data.m_InteractionInstance = GameObject.Instantiate(data.m_Interaction) as GameObject;
+            data.m_InteractionInstance = GameObject.Instantiate(data.m_Interaction);
             data.m_InteractionInstance.transform.position = data.m_Interaction.transform.position;
             data.m_InteractionInstance.transform.rotation = data.m_Interaction.transform.rotation;
 
