@@ -68,11 +68,11 @@ public static class TransformExtensions
             return;
         }
 
-        var viewportPos = camera.WorldToScreenPoint(worldPos);
+        var screenPos = camera.WorldToScreenPoint(worldPos);
         var canvasRectTf = canvas.GetComponent<RectTransform>();
 
         Vector2 canvas2dPos;
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRectTf, viewportPos, camera, out canvas2dPos);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRectTf, screenPos, camera, out canvas2dPos);
 
         transform.position = canvasRectTf.TransformPoint(canvas2dPos);
     }

@@ -355,20 +355,20 @@ public class ScrollingText : MonoBehaviour
             }
             else
             {
-                var length2 = characterClosingIndex - charIndex + 1;
+                var tagLength = characterClosingIndex - charIndex + 1;
 
                 // if it's an opening tag, store it with the text cut
                 if (!isClosing)
                 {
                     var newTag = new HtmlTag();
-                    newTag.m_OpeningText = rawText.Substring(charIndex, length2);
+                    newTag.m_OpeningText = rawText.Substring(charIndex, tagLength);
                     tags.Add(newTag);
                 }
                 // if it's a closing tag then assign it to the latest opening
                 else if (tags.Count > 0)
                 {
                     var latestTag = tags[tags.Count - 1] as HtmlTag;
-                    latestTag.m_ClosingText = rawText.Substring(charIndex, length2);
+                    latestTag.m_ClosingText = rawText.Substring(charIndex, tagLength);
                     latestTag.m_LastCharIndex = parsedText.Length - 1;
                     latestTag.m_FirstCharIndex = latestTag.m_LastCharIndex - length + 1;
                     latestTag.m_InnerText = parsedText.Substring(latestTag.m_FirstCharIndex, length);
@@ -470,7 +470,7 @@ public class ScrollingText : MonoBehaviour
             parsedText += closing;
         }
 
-        var remainingOpeningTag = string.Empty;
+        var remainingClosingTags = string.Empty;
         foreach (HtmlTag tag in m_Tags)
         {
             if (ignoreFilter.Length > 0 && tag.m_OpeningText.Contains(ignoreFilter))
@@ -480,11 +480,11 @@ public class ScrollingText : MonoBehaviour
 
             if (tag.m_FirstCharIndex < rawText.Length && tag.m_LastCharIndex >= rawText.Length)
             {
-                remainingOpeningTag = tag.m_ClosingText + remainingOpeningTag;
+                remainingClosingTags = tag.m_ClosingText + remainingClosingTags;
             }
         }
 
-        parsedText += remainingOpeningTag;
+        parsedText += remainingClosingTags;
 
         return parsedText;
     }

@@ -60,15 +60,15 @@ public class BarkManager : MonoBehaviour
 
     public void OnBallHit(Character.E_Character character, PingPongMatch.E_BallTiming timing)
     {
-        foreach (BallTimingBarksData visual in m_BallTimingBarks)
+        foreach (BallTimingBarksData timingBarks in m_BallTimingBarks)
         {
-            if (visual.m_BallTiming == timing)
+            if (timingBarks.m_BallTiming == timing)
             {
-                if (visual.m_SkipBarksChance < 1.0f && Random.Range(0.0f, 1.0f) <= visual.m_SkipBarksChance)
+                if (timingBarks.m_SkipBarksChance < 1.0f && Random.Range(0.0f, 1.0f) <= timingBarks.m_SkipBarksChance)
                 {
                     break; // Skip
                 }
-                PlayRandomBark(character, visual.m_Barks);
+                PlayRandomBark(character, timingBarks.m_Barks);
                 break;
             }
         }
