@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J8: AudioManager over sources with silent clips.
+// AudioManager over sources with silent clips.
 public class AudioTests
 {
     private AudioManager m_Audio;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J14: GamePhysics, SecondaryAnimationObject, FixedRotation, CameraLookAt, DialogAnchor; J15: ModelImportNode.
+// GamePhysics, SecondaryAnimationObject, FixedRotation, CameraLookAt, DialogAnchor; ModelImportNode.
 public class ComponentsTests
 {
     public ComponentsTests()

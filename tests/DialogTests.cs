@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Action;
 using Xunit;
 
-// J5: dialog lines, sequences and the talk counter, in the example's scene (on the select screen).
+// Dialog lines, sequences and the talk counter, in the example's scene (on the select screen).
 public class DialogTests
 {
     private GameScene m_Scene = TestScene.StartGame();

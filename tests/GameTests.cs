@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J1-J7 through the example's scene, as the game joins its parts.
+// The game through the example's scene, as it joins its parts.
 public class GameTests
 {
     private GameScene m_Scene = TestScene.StartGame();

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J13: TransformExtensions, TransformHelpers and MathHelpers.
+// TransformExtensions, TransformHelpers and MathHelpers.
 public class HelpersTests
 {
     public HelpersTests()

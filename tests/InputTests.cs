@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J9: InputManager's controllers, button maps, filters and buttons.
+// InputManager's controllers, button maps, filters and buttons.
 public class InputTests
 {
     public InputTests()

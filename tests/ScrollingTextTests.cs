@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 using Xunit;
 
-// J11: typewriter text, uGUI and TextMeshPro variants.
+// Typewriter text, uGUI and TextMeshPro variants.
 public class ScrollingTextTests
 {
     public ScrollingTextTests()

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J3: TournamentManager's rounds, opponents and results.
+// TournamentManager's rounds, opponents and results.
 public class TournamentTests
 {
     private TournamentManager m_Tournament;

@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 using Condition;
 
-// J10: GameVariables by enum or name; Comparison, And, Or.
+// GameVariables by enum or name; Comparison, And, Or.
 public class VariablesTests
 {
     private GameVariables m_Variables;
