@@ -81,6 +81,25 @@ public class ScrollingTextTests
     }
 
     [Fact]
+    public void NestedTagsAndAColourAfterOtherTagsCoverTheirOwnText()
+    {
+        Text text = MakeText<Text>("<b>a<i>b</i>c</b> <color=red>d</color> <i>e</i>", 0);
+
+        List<string> shown = Scroll(text.GetComponent<ScrollingText>(), () => text.text);
+
+        Assert.Equal("<b>a<i>b</i>c</b> <color=red>d</color> <i>e</i>", shown[shown.Count - 1]);
+        Assert.Contains("<b>a<i>b</i></b>", shown);
+    }
+
+    [Fact]
+    public void UnmatchedBraceAndLessThanStayInTheText()
+    {
+        Text text = MakeText<Text>("Level {up <3", 0);
+
+        Assert.Equal("Level {up <3", Scroll(text.GetComponent<ScrollingText>(), () => text.text)[^1]);
+    }
+
+    [Fact]
     public void SetTextAndResetTextScrollAgain()
     {
         Text text = MakeText<Text>("First", 0);

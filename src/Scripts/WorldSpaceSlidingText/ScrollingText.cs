@@ -286,6 +286,7 @@ public class ScrollingText : MonoBehaviour
                 if (closingCharIndex < 0 ||
                     openingCharNextIndex > -1 && closingCharIndex > openingCharNextIndex)
                 {
+                    parsedText += openingChar;
                     lastCharIndex = charIndex + 1;
                     continue;
                 }
@@ -351,6 +352,7 @@ public class ScrollingText : MonoBehaviour
             var characterClosingIndex = rawText.IndexOf('>', charIndex);
             if (characterClosingIndex < 0)
             {
+                parsedText += rawText[charIndex];
                 lastCharIndex = charIndex + 1;
             }
             else
@@ -362,6 +364,7 @@ public class ScrollingText : MonoBehaviour
                 {
                     var newTag = new HtmlTag();
                     newTag.m_OpeningText = rawText.Substring(charIndex, tagLength);
+                    newTag.m_FirstCharIndex = parsedText.Length;
                     tags.Add(newTag);
                 }
                 // if it's a closing tag then assign it to the latest opening
@@ -370,8 +373,7 @@ public class ScrollingText : MonoBehaviour
                     var latestTag = tags[tags.Count - 1] as HtmlTag;
                     latestTag.m_ClosingText = rawText.Substring(charIndex, tagLength);
                     latestTag.m_LastCharIndex = parsedText.Length - 1;
-                    latestTag.m_FirstCharIndex = latestTag.m_LastCharIndex - length + 1;
-                    latestTag.m_InnerText = parsedText.Substring(latestTag.m_FirstCharIndex, length);
+                    latestTag.m_InnerText = parsedText.Substring(latestTag.m_FirstCharIndex);
                     if (tagsList != null)
                     {
                         tagsList.Add(latestTag);
@@ -410,18 +412,8 @@ public class ScrollingText : MonoBehaviour
 
         foreach (HtmlTag tag in m_Tags)
         {
-            var toRemove = 0;
-            foreach (HtmlTag tag2 in allTags)
-            {
-                if (tag2.m_FirstCharIndex < tag.m_FirstCharIndex)
-                {
-                    toRemove += tag2.m_OpeningText.Length;
-                }
-                if (tag2.m_LastCharIndex < tag.m_FirstCharIndex)
-                {
-                    toRemove += tag2.m_ClosingText.Length;
-                }
-            }
+            // the other tags' texts before this tag
+            var toRemove = tag.m_FirstCharIndex - ParseTags(rawText.Substring(0, tag.m_FirstCharIndex), null).Length;
 
             tag.m_FirstCharIndex -= toRemove;
             tag.m_LastCharIndex -= toRemove;
