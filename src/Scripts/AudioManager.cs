@@ -824,6 +824,7 @@ public class AudioManager : MonoBehaviour
         {
             if (clip != null)
             {
+                Array.Resize(ref data, clip.samples * clip.channels);
                 clip.GetData(data, 0);
                 data.CopyTo(combinedData, length);
                 length += data.Length;
