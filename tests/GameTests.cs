@@ -155,6 +155,10 @@ public class GameTests
         ReachLobby();
         Interaction sophie = Game.m_CharacterData[1].m_InteractionInstance.GetComponent<Interaction>();
         Vector3 start = Game.m_PlayerController.transform.position;
+        // the capsule keeps its top (2) and floats its bottom the set distance above the ground
+        CapsuleCollider capsule = Game.m_PlayerController.GetComponent<CapsuleCollider>();
+        Assert.Equal(2.0f, capsule.center.y + 0.5f * capsule.height);
+        Assert.Equal(Game.m_PlayerController.m_CapsuleDist, capsule.center.y - 0.5f * capsule.height);
 
         Host.SetAxis("keyboard1_y", 1.0f);
         StepUntil(() => sophie.m_Icon.activeSelf, 5.0f);

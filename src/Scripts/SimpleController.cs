@@ -130,7 +130,7 @@ public class SimpleController : MonoBehaviour
 		Vector3 capsuleCenterTemp = m_Capsule.center;
 		capsuleCenterTemp.y += m_CapsuleDist * 0.5f;
 		m_Capsule.center = capsuleCenterTemp;
-		m_Capsule.height -= m_CapsuleDist * 0.5f;
+		m_Capsule.height -= m_CapsuleDist;
 
         m_CameraPos = m_Camera.transform.position;
         m_CameraPosOffset = m_CameraPos - this.transform.position;
